@@ -1,0 +1,37 @@
+using System;
+
+namespace Evbetix.ClientAgent
+{
+	/// <summary>
+	/// Extension type constant literals.
+	/// </summary>
+    internal class ExtensionTypes
+    {
+        public const string Lightweight         = "LightAddOn";
+        public const string Compatible          = "AddOn";
+        public const string MultpleVersion      = "LightAddOnMV";
+        public const string EVBETIXScript           = "EVBETIXScript";
+
+		/// <summary>
+		/// Convert an extension type string to object.
+		/// </summary>
+		/// <param name="value"></param>
+		/// <returns></returns>
+        public static ExtensionType Parse(string value)
+        {
+            switch (value)
+            {
+                case Lightweight:
+                    return ExtensionType.LightweightAddOn;
+                case MultpleVersion:
+                    return ExtensionType.MultipleVersionAddOn;
+                case Compatible:
+                    return ExtensionType.TraditionalAddOn;
+                case EVBETIXScript:
+                    return ExtensionType.EVBETIXScript;
+                default:
+                    throw new ArgumentOutOfRangeException("value");
+            }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+
+namespace ODataClient
+{
+   public class ODataException : Exception
+   {
+      public string message;
+      public string stacktrace;
+      public int code;
+      public int httpStatus;
+
+      /// <summary>
+      /// Keeps the service error text, stack trace, error code and HTTP status as public fields.
+      /// </summary>
+      public ODataException(string exception, string stacktrace, int code, int status)
+      {
+         message = exception;
+         this.stacktrace = stacktrace;
+         this.code = code;
+         this.httpStatus = status;
+      }
+   }
+}
