@@ -28,6 +28,30 @@ namespace ODataClient
          m_oMethod = method;
       }
 
+      /// <summary>
+      /// A method bound to the given function of the context's service.
+      /// </summary>
+      internal ODataMethod(ODataContext context, string function) : this()
+      {
+         if (m_oMethod != null)
+         {
+            NativeMethods.CreateMethod(m_oMethod, context.GetCurrentODataContext(), function);
+         }
+      }
+
+      /// \brief Adds a parameter to the call and returns the method
+      public ODataMethod WithParameter(string name, string value)
+      {
+         NativeMethods.WithParameter(m_oMethod, name, value);
+         return this;
+      }
+
+      /// \brief Calls the function; the result holds the values it returned
+      public ODataObject Execute()
+      {
+         return ODataObject.Take(NativeMethods.Execute(m_oMethod));
+      }
+
       private void Cleanup()
       {
          NativeMethods.Delete(m_oMethod);

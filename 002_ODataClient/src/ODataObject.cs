@@ -53,6 +53,59 @@ namespace ODataClient
          m_ODataObject = copy;
       }
 
+      /// <summary>
+      /// Wraps a native object that the caller hands over: the wrapper holds a copy, and the given
+      /// object is destroyed and freed.
+      /// </summary>
+      internal static ODataObject Take(OData.OObject* obj)
+      {
+         try
+         {
+            return new ODataObject(obj);
+         }
+         finally
+         {
+            NativeMethods.DestroyObject(obj);
+            NativeMethods.Delete(obj);
+         }
+      }
+
+      /// \brief Number of values in a collection
+      public int Count()
+      {
+         return NativeMethods.Count(m_ODataObject);
+      }
+
+      /// \brief The value at the given index of a collection
+      public ODataObject Get(int index)
+      {
+         return Take(NativeMethods.Get(m_ODataObject, index));
+      }
+
+      /// \brief The named property of an entity
+      public ODataObject GetProperty(string name)
+      {
+         return Take(NativeMethods.GetProperty(m_ODataObject, name));
+      }
+
+      /// \brief Sets the named property of an entity; SaveChanges of its context sends it
+      public void SetProperty(string name, string value)
+      {
+         NativeMethods.SetProperty(m_ODataObject, name, value);
+      }
+
+      /// \brief The text of the value
+      public override string ToString()
+      {
+         return NativeMethods.ToString(m_ODataObject);
+      }
+
+      /// \brief The value as an integer
+      public int ToInt()
+      {
+         return NativeMethods.ToInt(m_ODataObject);
+      }
+
       internal OData.OObject* GetCurrentObject()
       {
          return m_ODataObject;

@@ -12,5 +12,18 @@ namespace ODataClient
       {
          m_DataQueryService = queryserver;
       }
+
+      /// \brief Sets the $filter of the query and returns the query
+      public ODataQueryService Filter(string filter)
+      {
+         NativeMethods.Filter(m_DataQueryService, filter);
+         return this;
+      }
+
+      /// \brief Runs the query; the result holds the rows
+      public ODataObject Execute()
+      {
+         return ODataObject.Take(NativeMethods.Execute(m_DataQueryService));
+      }
    }
 }

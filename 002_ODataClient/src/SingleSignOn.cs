@@ -7,6 +7,25 @@ namespace ODataClient
       private SSOlogin* m_SSOlogin;
       private OData.ObjectContext* m_context;
 
+      /// \brief Constructor for a sign-in on the context's service
+      public SingleSignOn(ODataContext context)
+      {
+         m_context = context.GetCurrentODataContext();
+         SSOlogin* login = (SSOlogin*)NativeMethods.New(4u);
+         if (login != null)
+         {
+            NativeMethods.CreateSSOlogin(login, m_context);
+         }
+         m_SSOlogin = login;
+      }
+
+      private void Cleanup()
+      {
+         NativeMethods.Delete(m_SSOlogin);
+         m_SSOlogin = null;
+         m_context = null;
+      }
+
       /// \brief Login into the IdP and authenticate against the SingleSignOn Url
       public bool LogIn()
       {

@@ -52,8 +52,6 @@ namespace Evbetix.ClientAgent
                 ODataClient.ODataObject dataSet = null;
 
                 logger.Info("Getting extension installation from SLD (Extension ID: " + extensionId + ")");
-                // The host name is compared against toupper(...) but inserted as returned by
-                // Dns.GetHostName; a lowercase host name can never match.
                 queryService = Context.QueryService("ExtensionInstallations").Filter(
                     string.Format("ExtensionDeployment/Extension/ID eq {0} and toupper(PresentationServer/Machine/Hostname) eq '{1}'",
                     extensionId, HostName));
@@ -64,7 +62,7 @@ namespace Evbetix.ClientAgent
                 {
                     ODataClient.ODataObject obj = dataSet.Get(0);
                     string statusStr = ExtensionStatus.ToString(status);
-                    string statusOld = dataSet.GetProperty("Status").ToString();
+                    string statusOld = obj.GetProperty("Status").ToString();
 
                     // Saves only on change, which avoids a round trip when the status is repeated.
                     if (statusOld != statusStr)
@@ -117,7 +115,7 @@ namespace Evbetix.ClientAgent
             {
                 if (null == hostname)
                 {
-                    hostname = System.Net.Dns.GetHostName();
+                    hostname = System.Net.Dns.GetHostName().ToUpperInvariant();
                 }
 
                 return hostname;
@@ -154,7 +152,7 @@ namespace Evbetix.ClientAgent
                     // Only lightweight, multiple-version and untyped extensions are installed by
                     // this agent.
                     if (type != ExtensionType.LightweightAddOn && type != ExtensionType.MultipleVersionAddOn &&
-                        type != ExtensionType.None)
+                        type != ExtensionType.Unknown)
                     {
                         continue;
                     }
