@@ -66,6 +66,7 @@ public class AgentFixture : IDisposable
         {
             try { process.Kill(); } catch (InvalidOperationException) { }
         }
+        Directory.Delete(Root, true);
     }
 
     /// <summary>

@@ -185,7 +185,7 @@ public class PipeRequestTests
     }
 
     [Fact]
-    public void ThreeClientsAreServedAtOnceAndTheStepsAreLogged()
+    public async Task ThreeClientsAreServedAtOnceAndTheStepsAreLogged()
     {
         using (NamedPipeClientStream first = m_fixture.Connect())
         using (NamedPipeClientStream second = m_fixture.Connect())
@@ -193,8 +193,8 @@ public class PipeRequestTests
         {
             // The first two hold their threads; the third is answered all the same.
             Task<AgentResponse> answer = Task.Run(() => AgentFixture.Exchange(third, AgentFixture.RequestXml("GetAgentVersion")));
-            Assert.True(answer.Wait(TimeSpan.FromSeconds(15)));
-            Assert.Equal(0, answer.Result.Result);
+            Assert.Same(answer, await Task.WhenAny(answer, Task.Delay(TimeSpan.FromSeconds(15))));
+            Assert.Equal(0, (await answer).Result);
             Assert.Equal(0, AgentFixture.Exchange(first, AgentFixture.RequestXml("GetAgentVersion")).Result);
             Assert.Equal(0, AgentFixture.Exchange(second, AgentFixture.RequestXml("GetAgentVersion")).Result);
         }
