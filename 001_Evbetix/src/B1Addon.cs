@@ -123,7 +123,7 @@ public class B1Addon : ClientComponent
     }
 
     // Launch the specified process with cmd. Return true if success, otherwise return false.
-    private bool Launch(string path, string parameters)
+    internal static bool Launch(string path, string parameters)
     {
         bool success = true;
         Process p = new Process();

@@ -90,34 +90,14 @@ public class B1Client : ClientComponent
             return 300;
         }
 
-        long result = 500;
         m_serviceController.DenyServiceRequests();
         try
         {
-            LogManager.Instance.GetLogger().Info("Begin to launch client installer: " + installerPath);
-            using (Process p = new Process())
-            {
-                p.StartInfo.UseShellExecute = true;
-                p.StartInfo.FileName = installerPath;
-                p.StartInfo.WorkingDirectory = System.IO.Path.GetDirectoryName(installerPath);
-                p.Start();
-                p.WaitForExit();
-                if (p.ExitCode == 0)
-                {
-                    result = 0;
-                }
-                LogManager.Instance.GetLogger().Info("Client installer exit code: " + p.ExitCode);
-            }
-        }
-        catch (Exception ex)
-        {
-            LogManager.Instance.GetLogger().Error("The client installer failed to launch, " +
-                "exception description: " + ex.Message);
+            return B1Addon.Launch(installerPath, "") ? 0 : 500;
         }
         finally
         {
             m_serviceController.AllowServiceRequests();
         }
-        return result;
     }
 }
