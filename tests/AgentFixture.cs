@@ -48,7 +48,8 @@ public class AgentFixture : IDisposable
         Client = Process.Start(ClientPath, "600");
 
         int port = FreePort();
-        string key = @"HKEY_LOCAL_MACHINE\SOFTWARE\" + (IntPtr.Size == 8 ? @"Wow6432Node\" : "") + @"SAP\SAP Manage";
+        string key = (string)typeof(B1Client).GetField(IntPtr.Size == 8 ? "m_registryKey64" : "m_registryKey32",
+            BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         Registry.SetValue(key, "ClientPath", ClientPath);
         Registry.SetValue(key, "Hosting", "true");
         Registry.SetValue(key, "SLDAddress", "http://127.0.0.1:" + port + "/sld/sld.svc");
