@@ -33,6 +33,11 @@ public class AgentFixture : IDisposable
     public readonly string ClientPath;
     public readonly Process Client;
     public readonly List<string> SldOutput = new List<string>();
+    public readonly Uri SldService;
+    /// <summary>
+    /// The files this process held open once the hosting install was done.
+    /// </summary>
+    public readonly string OpenFilesAfterStart;
     private readonly Process m_sld;
     private readonly TestAgent m_agent = new TestAgent();
     private static readonly string s_pipeName = (string)typeof(B1UpdateAgent)
@@ -54,10 +59,18 @@ public class AgentFixture : IDisposable
         Registry.SetValue(key, "Hosting", "true");
         Registry.SetValue(key, "SLDAddress", "http://127.0.0.1:" + port + "/sld/sld.svc");
 
+        SldService = new Uri("http://127.0.0.1:" + port + "/sld/sld0100.svc");
         m_sld = StartSld(port, HostingTests.WriteData(this));
         m_agent.StartAgent();
         WaitFor(() => SldOutput.Contains("ExtensionInstallations(1) Status=Installed")
             && SldOutput.Contains("ExtensionInstallations(2) Status=InstallationFailed"));
+        ProcessStartInfo openFiles = new ProcessStartInfo("ls", "-l /proc/" + Process.GetCurrentProcess().Id + "/fd");
+        openFiles.UseShellExecute = false;
+        openFiles.RedirectStandardOutput = true;
+        using (Process ls = Process.Start(openFiles))
+        {
+            OpenFilesAfterStart = ls.StandardOutput.ReadToEnd();
+        }
     }
 
     public void Dispose()

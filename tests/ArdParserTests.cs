@@ -30,7 +30,7 @@ public class ArdParserTests
             "  <Assignment><Property Name=\"A\" Value=\"y\"/></Assignment>\n" +
             "  <Installation>\n" +
             "    <File FileName=\"Demo.dll\" MD5=\"m1\" IsShared=\"false\"><Actions><Register32bit/><Copy/></Actions></File>\n" +
-            "    <File FileName=\"Shared.dll\" MD5=\"m2\" IsShared=\"true\"/>\n" +
+            "    <File FileName=\"Shared.dll\" MD5=\"m2\" IsShared=\"true\"><Actions/></File>\n" +
             "  </Installation>\n" +
             "  <Uninstallation><File FileName=\"Demo.dll\" MD5=\"m1\"><Actions><Unregister32bit/></Actions></File></Uninstallation>\n" +
             "</AddOnRegData>\n";

@@ -119,6 +119,11 @@ public class PipeRequestTests
 
         started = m_fixture.Request("UpgradeB1Client", AgentFixture.Win(script), ClientId, AgentFixture.Code(ClientId, folder) + 1);
         Assert.Equal(300, m_fixture.WaitForResult(started.RequestID).Result);
+
+        // Without an installer path the operation fails on its thread; it ends and the agent goes on.
+        started = m_fixture.Request("UpgradeB1Client");
+        Assert.NotEqual(0, m_fixture.WaitForResult(started.RequestID).Result);
+        Assert.Equal(0, m_fixture.Request("GetAgentVersion").Result);
     }
 
     [Fact]
@@ -154,20 +159,25 @@ public class PipeRequestTests
     }
 
     [Fact]
-    public void DeployAddonUninstallerFileCopiesOnlyAVerifiedSource()
+    public void DeployAddonUninstallerFileCopiesOnlyAVerifiedSourceIntoTheClientFolder()
     {
         string source = m_fixture.Script("deploy", "uninstall.sh", "exit 0");
         string folder = AgentFixture.Win(Path.GetDirectoryName(source));
-        string refused = Path.Combine(m_fixture.Root, "refused-uninstall.sh");
-        string copied = Path.Combine(m_fixture.Root, "deployed-uninstall.sh");
+        string refused = Path.Combine(m_fixture.ClientFolder, "refused-uninstall.sh");
+        string outside = Path.Combine(m_fixture.Root, "deployed-uninstall.sh");
+        string copied = Path.Combine(m_fixture.ClientFolder, "deployed-uninstall.sh");
 
         AgentResponse wrongCode = m_fixture.Request("DeployAddonUninstallerFile", AgentFixture.Win(source),
             AgentFixture.Win(refused), ClientId, AgentFixture.Code(ClientId, folder) + 1);
+        AgentResponse outsideResponse = m_fixture.Request("DeployAddonUninstallerFile", AgentFixture.Win(source),
+            AgentFixture.Win(outside), ClientId, AgentFixture.Code(ClientId, folder));
         AgentResponse response = m_fixture.Request("DeployAddonUninstallerFile", AgentFixture.Win(source),
             AgentFixture.Win(copied), ClientId, AgentFixture.Code(ClientId, folder));
 
         Assert.Equal(300, wrongCode.Result);
         Assert.False(File.Exists(refused));
+        Assert.Equal(-1, outsideResponse.Result);
+        Assert.False(File.Exists(outside));
         Assert.Equal(0, response.Result);
         Assert.Equal(File.ReadAllText(source), File.ReadAllText(copied));
     }

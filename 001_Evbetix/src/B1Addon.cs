@@ -79,12 +79,19 @@ public class B1Addon : ClientComponent
     //Copy the uninstaller of lightweight addon to UpdateAgent specified path. 
     //This step is required because UpdateAgent will perform the uninstall operation
     //and the original location of the uninstaller has been removed by B1.
+    //The destination must lie in the client's installation folder.
     public long DeployAddonUninstaller(string sourceFile, string destFile)
     {
         long ret = 0;
 
         try
         {
+            string installDir = Path.GetFullPath(Path.GetDirectoryName(B1Client.GetB1ClientInstalledFullPath()));
+            if (!Path.GetFullPath(destFile).StartsWith(installDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
+                StringComparison.OrdinalIgnoreCase))
+            {
+                throw new UnauthorizedAccessException("The destination is outside of the client's folder.");
+            }
             System.IO.File.Copy(sourceFile, destFile, true);
         }
         catch (System.Exception ex)

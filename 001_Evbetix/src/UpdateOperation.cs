@@ -80,7 +80,14 @@ public abstract class AsynchronousUpdateOperation : UpdateOperation
     private void DoAndNotify()
     {
         m_startTime = DateTime.Now;
-        Do();
+        try
+        {
+            Do();
+        }
+        catch (Exception ex)
+        {
+            LogManager.Instance.GetLogger().Error(ex.ToString());
+        }
         m_endTime = DateTime.Now;
         if(UpdateOperationFinish != null)
         {

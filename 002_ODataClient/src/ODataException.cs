@@ -10,9 +10,11 @@ namespace ODataClient
       public int httpStatus;
 
       /// <summary>
-      /// Keeps the service error text, stack trace, error code and HTTP status as public fields.
+      /// Keeps the service error text, stack trace, error code and HTTP status as public fields;
+      /// the error text is also the exception's Message.
       /// </summary>
       public ODataException(string exception, string stacktrace, int code, int status)
+         : base(exception)
       {
          message = exception;
          this.stacktrace = stacktrace;

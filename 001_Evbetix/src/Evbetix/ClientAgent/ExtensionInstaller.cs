@@ -86,12 +86,15 @@ namespace Evbetix.ClientAgent
             // 4) Registration
             try
             {
-                // Registration failures are ignored; the add-on still counts as installed in SLD.
+                // Registration failures are logged; the add-on still counts as installed in SLD.
                 InstalledAddOn iao = CreateAddOn(extension);
                 iao.Path = path;
                 ExtensionRegistration.Register(iao);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                logger.Error(ex.ToString());
+            }
         }
 
         /// <summary>
@@ -187,16 +190,18 @@ namespace Evbetix.ClientAgent
             if (File.Exists(path) && path.EndsWith(".zip", StringComparison.InvariantCultureIgnoreCase))
             {
                 // Zip file
-                ZipFile zipFile = new ZipFile(path);
                 // Every run extracts to a new random temp folder.
                 string tempDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-                foreach (ZipEntry entry in zipFile)
+                using (ZipFile zipFile = new ZipFile(path))
                 {
-                    // Checks all entry paths before any extraction, so a "..\" entry aborts with
-                    // nothing written.
-                    EnsureWithin(tempDir, Path.Combine(tempDir, entry.FileName));
+                    foreach (ZipEntry entry in zipFile)
+                    {
+                        // Checks all entry paths before any extraction, so a "..\" entry aborts with
+                        // nothing written.
+                        EnsureWithin(tempDir, Path.Combine(tempDir, entry.FileName));
+                    }
+                    zipFile.ExtractAll(tempDir);
                 }
-                zipFile.ExtractAll(tempDir);
                 files = Directory.GetFiles(tempDir, "*.ard");
                 if (files.Length <= 0)
                 {

@@ -29,6 +29,9 @@ namespace Evbetix.ClientAgent
                     return ExtensionType.TraditionalAddOn;
                 case EVBETIXScript:
                     return ExtensionType.EVBETIXScript;
+                case null:
+                case "":
+                    return ExtensionType.Unknown;
                 default:
                     throw new ArgumentOutOfRangeException("value");
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using Tool.Model;
 using Tool.Parser;
 
@@ -154,8 +155,9 @@ namespace Evbetix.ClientAgent
             }
 
             char[] delimiter = { '.' };
-            string[] v1Arr = v1.Split(delimiter);
-            string[] v2Arr = v2.Split(delimiter);
+            // Only the leading numbers count; a file version may go on with build text.
+            string[] v1Arr = Regex.Match(v1, @"^\d+(\.\d+)*").Value.Split(delimiter);
+            string[] v2Arr = Regex.Match(v2, @"^\d+(\.\d+)*").Value.Split(delimiter);
             int len1 = v1Arr.Length;
             int len2 = v2Arr.Length;
             for (int i = 0; ; ++i)

@@ -20,10 +20,12 @@ namespace Evbetix.ClientAgent
         public static void Initialize()
         {
             // Needs GetSldUri non-null, which happens only in a valid hosting configuration.
-            context = new ODataClient.ODataContext(Settings.GetSldUri(), "2.5");
-            context.Initialize();
-            ODataClient.SingleSignOn singleSignOn = new ODataClient.SingleSignOn(context);
+            ODataClient.ODataContext newContext = new ODataClient.ODataContext(Settings.GetSldUri(), "2.5");
+            newContext.Initialize();
+            ODataClient.SingleSignOn singleSignOn = new ODataClient.SingleSignOn(newContext);
             singleSignOn.LogIn();
+            // Kept only once signed in, so a failed sign-in is tried again on the next access.
+            context = newContext;
         }
 
         /// <summary>
@@ -194,7 +196,7 @@ namespace Evbetix.ClientAgent
                 {
                     ODataClient.ODataObject obj = dataSet.Get(0);
                     logger.Info("Status: " + obj.GetProperty("Status").ToString());
-                    return dataSet.GetProperty("Status").ToString() == "UpgradeFailed";
+                    return obj.GetProperty("Status").ToString() == "UpgradeFailed";
                 }
                 return false;
             }

@@ -190,12 +190,13 @@ namespace Evbetix.ClientAgent
         }
 
         /// <summary>
-        /// Clears only the hosting cache; the stored flag and URI stay until InitHostingInfo runs
-        /// again and overwrites them.
+        /// Clears the hosting cache, flag and URI, so the next call reads the registry again.
         /// </summary>
         public static void Reset()
         {
             hostingInfoInited = false;
+            isHostingEnvironment = false;
+            sldUri = null;
         }
         #endregion
     }

@@ -242,10 +242,14 @@ namespace Tool.Parser
 
         /// <summary>
         /// Collects the name of every element nested under Actions, e.g. Register32bit, until the
-        /// matching end tag. The outer loop then resumes after it.
+        /// matching end tag. The outer loop then resumes after it. An empty Actions element has none.
         /// </summary>
         private void handleActions(XmlTextReader reader, FileInfo fileInfo)
         {
+            if (reader.IsEmptyElement)
+            {
+                return;
+            }
             while (reader.Read())
             {
                 XmlNodeType type = reader.NodeType;
