@@ -86,12 +86,7 @@ public class B1Addon : ClientComponent
 
         try
         {
-            string installDir = Path.GetFullPath(Path.GetDirectoryName(B1Client.GetB1ClientInstalledFullPath()));
-            if (!Path.GetFullPath(destFile).StartsWith(installDir.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar,
-                StringComparison.OrdinalIgnoreCase))
-            {
-                throw new UnauthorizedAccessException("The destination is outside of the client's folder.");
-            }
+            ExtensionInstaller.EnsureWithin(Path.GetDirectoryName(B1Client.GetB1ClientInstalledFullPath()), destFile);
             System.IO.File.Copy(sourceFile, destFile, true);
         }
         catch (System.Exception ex)

@@ -133,7 +133,7 @@ namespace Evbetix.ClientAgent
         /// <summary>
         /// Returns the given path if it resolves to a location below the base folder, otherwise throws.
         /// </summary>
-        private static string EnsureWithin(string baseDir, string path)
+        internal static string EnsureWithin(string baseDir, string path)
         {
             // The trailing separator stops a sibling like "AddOnsX" from passing the prefix test.
             string root = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
