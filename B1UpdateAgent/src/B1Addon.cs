@@ -62,18 +62,18 @@ public class B1Addon : ClientComponent
     {
         string AppFullPath = B1Client.GetB1ClientInstalledFullPath();
         string installDir = Path.GetDirectoryName(AppFullPath);
-        string FilenameFm = Path.Combine(installDir, "AddOnsLocalRegistration.evbetix");
+        string registrationFileName = Path.Combine(installDir, "AddOnsLocalRegistration.evbetix");
         
-        return WriteToTile(FilenameFm, content);
+        return WriteToFile(registrationFileName, content);
     }
 
     public long WriteAddOnsInstallFile(string content)
     {
         string AppFullPath = B1Client.GetB1ClientInstalledFullPath();
         string installDir = Path.GetDirectoryName(AppFullPath);
-        string FilenameFilt = Path.Combine(installDir, "AddOnsInstall.evbetix");
+        string installFileName = Path.Combine(installDir, "AddOnsInstall.evbetix");
 
-        return WriteToTile(FilenameFilt, content);
+        return WriteToFile(installFileName, content);
     }
 
     //Copy the uninstaller of lightweight addon to UpdateAgent specified path. 
@@ -99,7 +99,7 @@ public class B1Addon : ClientComponent
         return ret;
     }
 
-    private long WriteToTile(string fileName, string content)
+    private long WriteToFile(string fileName, string content)
     {
         long ret = 0;
 
@@ -116,7 +116,7 @@ public class B1Addon : ClientComponent
         }
         catch (System.Exception ex)
         {
-	        LogManager.Instance.GetLogger().Error("B1AddonUpgrade WriteToTile failed, " + 
+	        LogManager.Instance.GetLogger().Error("B1AddonUpgrade WriteToFile failed, " + 
                 "exception description: " + ex.Message);
             ret = -1;
         }

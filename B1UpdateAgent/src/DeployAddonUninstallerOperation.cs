@@ -49,8 +49,8 @@ public class DeployAddonUninstallerOperation : SynchronousUpdateOperation
 
         this.Result = this.m_addon.DeployAddonUninstaller(this.m_sourceFile, this.m_destFile);
 
-        this.Description = (this.Result == 0) ==
-            true ? "File was copied successfully." : "Failed to copy file.";
+        this.Description = (this.Result == 0)
+            ? "File was copied successfully." : "Failed to copy file.";
     }
 
     private string m_sourceFile;

@@ -56,8 +56,8 @@ public class InstallAddonOperation : AsynchronousUpdateOperation
         }
 
         this.Result = m_addon.Install(this.m_installerPath, this.m_installerParameters);
-        this.Description = (this.Result == 0) ==
-            true ? "B1 Addon installed successfully" : "B1 Addon failed to install";
+        this.Description = (this.Result == 0)
+            ? "B1 Addon installed successfully" : "B1 Addon failed to install";
     }
 
     private string m_installerPath;

@@ -56,8 +56,8 @@ public class UninstallAddonOperation : AsynchronousUpdateOperation
         }
 
         this.Result = m_addon.Uninstall(this.m_uninstallerPath, this.m_uninstallerParameters);
-        this.Description = (this.Result == 0) ==
-            true ? "B1 Addon uninstalled successfully" : "B1 Addon failed to uninstall";
+        this.Description = (this.Result == 0)
+            ? "B1 Addon uninstalled successfully" : "B1 Addon failed to uninstall";
     }
 
     private string m_uninstallerPath;

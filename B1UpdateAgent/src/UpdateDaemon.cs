@@ -226,12 +226,12 @@ public class UpdateDaemon
         return parameters;
     }
 
-    private AgentResponse GetResponseFromUpdateOperation(UpdateOperation operaton)
+    private AgentResponse GetResponseFromUpdateOperation(UpdateOperation operation)
     {
         AgentResponse response = new AgentResponse();
-        response.Result = operaton.Result;
-        response.Description = operaton.Description;
-        response.RequestID = operaton.OperationID;
+        response.Result = operation.Result;
+        response.Description = operation.Description;
+        response.RequestID = operation.OperationID;
         
         return response;
     }

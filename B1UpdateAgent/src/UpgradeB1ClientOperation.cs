@@ -41,8 +41,8 @@ public class UpgradeB1ClientOperation : AsynchronousUpdateOperation
         }
 
         this.Result = m_client.Upgrade(this.m_installerPath, this.m_B1ClientProcessID, this.m_verificationCode);
-        this.Description = (this.Result == 0) ==
-            true ? "B1 Client upgraded successfully" : "B1 Client failed to upgrade";
+        this.Description = (this.Result == 0)
+            ? "B1 Client upgraded successfully" : "B1 Client failed to upgrade";
     }
 
     private string m_installerPath;

@@ -38,8 +38,8 @@ public class WriteAddOnsInstallFileOperation : SynchronousUpdateOperation
         }
 
         this.Result = this.m_addon.WriteAddOnsInstallFile(this.m_content);
-        this.Description = (this.Result == 0) ==
-            true ? "Write to xml file successfully" : "Failed to write to xml file";
+        this.Description = (this.Result == 0)
+            ? "Write to xml file successfully" : "Failed to write to xml file";
     }
 
     private string m_content;

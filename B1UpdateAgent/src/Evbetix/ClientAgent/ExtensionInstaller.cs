@@ -44,7 +44,7 @@ namespace Evbetix.ClientAgent
             string path = null;
             try
             {
-                if (!ParseRegisterationFile(extension))
+                if (!ParseRegistrationFile(extension))
                 {
                     if (updatingStatus)
                     {
@@ -101,7 +101,7 @@ namespace Evbetix.ClientAgent
         /// Read extension ard file and fill the missing properties of extension model object.
         /// </summary>
         /// <returns>true: success, false: failed.</returns>
-        private bool ParseRegisterationFile(Evbetix.Models.Extension extension)
+        private bool ParseRegistrationFile(Evbetix.Models.Extension extension)
         {
             if (null == GetExtensionModel(extension))
             {

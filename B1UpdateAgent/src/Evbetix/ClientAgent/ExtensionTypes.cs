@@ -9,7 +9,7 @@ namespace Evbetix.ClientAgent
     {
         public const string Lightweight         = "LightAddOn";
         public const string Compatible          = "AddOn";
-        public const string MultpleVersion      = "LightAddOnMV";
+        public const string MultipleVersion     = "LightAddOnMV";
         public const string EVBETIXScript           = "EVBETIXScript";
 
 		/// <summary>
@@ -23,7 +23,7 @@ namespace Evbetix.ClientAgent
             {
                 case Lightweight:
                     return ExtensionType.LightweightAddOn;
-                case MultpleVersion:
+                case MultipleVersion:
                     return ExtensionType.MultipleVersionAddOn;
                 case Compatible:
                     return ExtensionType.TraditionalAddOn;

@@ -102,7 +102,7 @@ namespace Evbetix.Models
         /// then are Namespace and ExecutableFile overwritten. Otherwise both keep their previous
         /// values.
         /// </summary>
-        public bool LoadDataFromRegisterationFile()
+        public bool LoadDataFromRegistrationFile()
         {
             if (this.Path == null || !Directory.Exists(this.Path))
             {
