@@ -177,13 +177,13 @@ public class B1Addon : ClientComponent
     }
 
     public bool Verify(string installerPath, int B1ClientProcessID, uint verificationCode, 
-        char seperator)
+        char separator)
     {
         bool success = true;
 
         if (!CheckFilePath(B1ClientProcessID, installerPath) ||
             !B1Client.DoVerification(B1ClientProcessID, verificationCode,
-                                            installerPath.Substring(0, installerPath.LastIndexOf(seperator))))
+                                            installerPath.Substring(0, installerPath.LastIndexOf(separator))))
         {
             LogManager.Instance.GetLogger().Error("Addon upgrade: verification failed.");
             success = false;

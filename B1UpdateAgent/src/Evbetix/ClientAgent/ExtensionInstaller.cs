@@ -32,7 +32,7 @@ namespace Evbetix.ClientAgent
         /// </summary>
         public virtual void Install(Evbetix.Models.Extension extension)
         {
-            // 1) Updating extension installtion status
+            // 1) Updating extension installation status
             if (updatingStatus)
             {
                 // Status updates swallow their own errors, so a server failure never stops
